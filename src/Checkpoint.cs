@@ -14,6 +14,7 @@ public class Checkpoint : MonoBehaviour
         if (other.CompareTag("Player"))
         {
             gameObject.GetComponent<Animator>().SetTrigger("Checkpoint");
+            RespawnManager.Instance.respawnPoint = transform;
         }
     }
 }
