@@ -289,7 +289,6 @@ public class PuzzleGrid : MonoBehaviour, IPuzzle
             else return false; // clicked the piece's own cells
 
             target = Mathf.Clamp(target, left, maxLeft);
-            if (cx < target || cx >= target + p.width) return false;
             newX = target;
             return newX != p.gridX;
         }
@@ -309,7 +308,6 @@ public class PuzzleGrid : MonoBehaviour, IPuzzle
             else return false;
 
             target = Mathf.Clamp(target, up, minTop);
-            if (cy < target || cy >= target + p.height) return false;
             newY = target;
             return newY != p.gridY;
         }
