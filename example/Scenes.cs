@@ -184,6 +184,7 @@ public static class Scenes
     {
         var menuObj = Make("Menu", 0, 0);
         var panel = Make("MenuPanel", 0, 0, menuObj);
+        panel.SetActive(false);
         var menu = menuObj.AddComponent<MenuScript>();
         menu.menuPanel = panel;
         menu.audioMixer = new AudioMixer { name = "Mixer" };
