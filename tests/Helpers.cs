@@ -9,6 +9,10 @@ using Xunit;
 // Each test starts the program afresh: no objects, no input lock, no stored settings.
 public abstract class GameTest
 {
+    // Stored settings go to a folder of the tests' own, not the player's.
+    static GameTest() =>
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "game-tests"));
+
     protected GameTest()
     {
         Engine.Reset();
