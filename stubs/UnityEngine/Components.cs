@@ -45,7 +45,6 @@ namespace UnityEngine
         }
 
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
-        public Vector3 GetPosition(int index) => positions[index];
     }
 
     public class Camera : Behaviour
@@ -153,7 +152,6 @@ namespace UnityEngine.Events
     {
         event UnityAction listeners;
         public void AddListener(UnityAction call) => listeners += call;
-        public void RemoveListener(UnityAction call) => listeners -= call;
         public void Invoke() => listeners?.Invoke();
     }
 
@@ -161,7 +159,6 @@ namespace UnityEngine.Events
     {
         event UnityAction<T0> listeners;
         public void AddListener(UnityAction<T0> call) => listeners += call;
-        public void RemoveListener(UnityAction<T0> call) => listeners -= call;
         public void Invoke(T0 arg0) => listeners?.Invoke(arg0);
     }
 }

@@ -42,7 +42,6 @@ namespace UnityEngine
 
         public Vector3(float x, float y, float z = 0f) { this.x = x; this.y = y; this.z = z; }
 
-        public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
 
         public float magnitude => MathF.Sqrt(x * x + y * y + z * z);

@@ -210,8 +210,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
         public Transform Find(string n) => children.FirstOrDefault(c => c.name == n);
         public bool IsChildOf(Transform p) => this == p || (parentT != null && parentT.IsChildOf(p));
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
