@@ -95,7 +95,7 @@ public static class Scenes
         dialogue.onSolved.AddListener(control.UpdateKeys);
         dialogue.onSolved.AddListener(() => spider.Unlock());
 
-        var checkpoint = Zone("Checkpoint", 11, 1);
+        var checkpoint = Zone("Checkpoint", 17, 1);
         checkpoint.AddComponent<Animator>();
         checkpoint.AddComponent<Checkpoint>();
 

@@ -24,7 +24,7 @@ public class LevelTests : GameTest
     static Rigidbody2D FallIntoPit()
     {
         Place("Player", 14, 1);
-        for (int i = 0; i < 60 && At("Player").x > 12; i++) Frames(1);
+        for (int i = 0; i < 60 && At("Player").x == 14; i++) Frames(1);
         return Find<Rigidbody2D>("Player");
     }
 
@@ -66,10 +66,10 @@ public class LevelTests : GameTest
         Assert.Equal(new Vector2(0, 0.5f), At("Player"));
         Assert.Equal(Vector2.zero, body.linearVelocity);
 
-        Touch(11);
+        Touch(17);
         Assert.True(Find<Animator>("Checkpoint").GetBool("Checkpoint"));
         FallIntoPit();
-        Assert.Equal(new Vector2(11, 1), At("Player"));
+        Assert.Equal(new Vector2(17, 1), At("Player"));
         Assert.Equal(Vector2.zero, body.linearVelocity);
     }
 
