@@ -44,7 +44,7 @@ public class PlayerInteractor : MonoBehaviour
         InputDeviceTracker.Poll();
         UpdatePreview();
 
-        if (GameInputLock.IsLocked)
+        if (GameInputLock.IsLocked || CurrentCandidateInteractor != this)
             return;
 
         if (!Input.GetKeyDown(interactKey) && !Input.GetKeyDown(interactButton))

@@ -279,8 +279,8 @@ public class PuzzleGrid : MonoBehaviour, IPuzzle
 
             int lo = p.gridX, hi = p.gridX + p.width - 1;
             int left = lo, right = hi;
-            for (int x = lo - 1; x >= 0 && IsFree(x, p.gridY, id); x--) left = x;
-            for (int x = hi + 1; x < width && IsFree(x, p.gridY, id); x++) right = x;
+            for (int x = lo - 1; x >= 0 && IsFree(x, p.gridY, 1, p.height, id); x--) left = x;
+            for (int x = hi + 1; x < width && IsFree(x, p.gridY, 1, p.height, id); x++) right = x;
 
             int maxLeft = right - p.width + 1;
             int target;
@@ -298,8 +298,8 @@ public class PuzzleGrid : MonoBehaviour, IPuzzle
 
             int lo = p.gridY, hi = p.gridY + p.height - 1;
             int up = lo, down = hi;
-            for (int y = lo - 1; y >= 0 && IsFree(p.gridX, y, id); y--) up = y;
-            for (int y = hi + 1; y < height && IsFree(p.gridX, y, id); y++) down = y;
+            for (int y = lo - 1; y >= 0 && IsFree(p.gridX, y, p.width, 1, id); y--) up = y;
+            for (int y = hi + 1; y < height && IsFree(p.gridX, y, p.width, 1, id); y++) down = y;
 
             int minTop = down - p.height + 1;
             int target;
@@ -318,6 +318,15 @@ public class PuzzleGrid : MonoBehaviour, IPuzzle
     {
         int occ = occupancy[x, y];
         return occ == -1 || occ == selfId;
+    }
+
+    // Free across every row (or column) the piece spans, not just its first.
+    private bool IsFree(int x, int y, int w, int h, int selfId)
+    {
+        for (int dx = 0; dx < w; dx++)
+            for (int dy = 0; dy < h; dy++)
+                if (!IsFree(x + dx, y + dy, selfId)) return false;
+        return true;
     }
 
     private int IndexOf(Piece p)

@@ -213,7 +213,8 @@ public class TutorialBanner : MonoBehaviour
         if (autoHideAfter > 0f)
         {
             yield return new WaitForSecondsRealtime(autoHideAfter);
-            if (isOpen) Hide();
+            // Hide started the fade-out and holds it in running; leave it there.
+            if (isOpen) { Hide(); yield break; }
         }
 
         running = null;

@@ -153,6 +153,7 @@ public class LevelTests : GameTest
         Place("Player", 0, 3);
         Frames(1);
         Banner.autoHideAfter = 1f;
+        Banner.fadeOutDuration = 1f;
         Banner.Show("Hi");
         Frames(5);
         Assert.False(GameInputLock.IsLocked);
@@ -160,6 +161,10 @@ public class LevelTests : GameTest
         Assert.True(GameInputLock.IsLocked);
         Frames(40);
         Assert.False(GameInputLock.IsLocked);
+        // Shown again while fading out: the old fade must not hide it.
+        Banner.Show("Again");
+        Frames(60);
+        Assert.Equal(1f, Banner.GetComponent<CanvasGroup>().alpha);
     }
 
     [Fact]

@@ -107,6 +107,9 @@ public class PuzzleAndSpiderTests : GameTest
         counter.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
         Frames(1, KeyCode.E);
         Assert.Equal(1, counter.uses);
+        Find<SpiderCompanion>("Spider").interactor.interactKey = KeyCode.F;
+        Frames(1, KeyCode.F);
+        Assert.Equal(1, counter.uses);
     }
 
     [Fact]
@@ -152,6 +155,12 @@ public class PuzzleAndSpiderTests : GameTest
         Assert.Equal((3, 2), Cell("Wall"));
         Assert.Equal((1, 1), Cell("A"));
         Assert.Equal((2, 0), Cell("C"));
+        // A 2x2 block is blocked by what stands beside its second row too.
+        Find<Piece>("A").width = Find<Piece>("A").height = 2;
+        Find<PuzzleGrid>("PuzzleGrid").Begin();
+        Move("B", 2, 2);
+        Move("A", 3, 1);
+        Assert.Equal((0, 1), Cell("A"));
     }
 
     [Fact]
